@@ -16,7 +16,8 @@ public static class ServiceCollectionExtensions
     /// <returns>Service collection for method chaining</returns>
     public static IServiceCollection AddMelnoLiaPWA(this IServiceCollection services)
     {
-        // Add PWA service
+        // Add PWA service; AddOptions lets it resolve IOptions<PWAOptions> when nothing configures them.
+        services.AddOptions();
         services.AddScoped<PWAService>();
 
         // Scoped lifetime gives one PWAService per scope, so components within the same scope

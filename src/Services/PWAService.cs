@@ -1,6 +1,8 @@
 using System;
 using System.Threading.Tasks;
+using Microsoft.Extensions.Options;
 using Microsoft.JSInterop;
+using MelnoLia.PWA.Extensions;
 
 namespace MelnoLia.PWA.Services;
 
@@ -11,6 +13,7 @@ namespace MelnoLia.PWA.Services;
 public class PWAService : IDisposable
 {
     private readonly IJSRuntime _jsRuntime;
+    private readonly PWAOptions _options;
     private DotNetObjectReference<PWAService>? _objRef;
     private bool _disposed;
     /// <summary>
@@ -18,9 +21,10 @@ public class PWAService : IDisposable
     /// </summary>
     private DateTime _lastUpdateCheck = DateTime.MinValue;
     private readonly TimeSpan _updateCheckDebounce = TimeSpan.FromMinutes(5);
-    public PWAService(IJSRuntime jsRuntime)
+    public PWAService(IJSRuntime jsRuntime, IOptions<PWAOptions> options)
     {
         _jsRuntime = jsRuntime;
+        _options = options.Value;
     }
 
     public event EventHandler? InstallPromptAvailable;
@@ -41,12 +45,15 @@ public class PWAService : IDisposable
         _objRef = DotNetObjectReference.Create(this);
         try
         {
-            await _jsRuntime.InvokeVoidAsync("MelnoLiaPWA.initialize", _objRef).ConfigureAwait(false);
+            await _jsRuntime.InvokeVoidAsync("MelnoLiaPWA.initialize", _objRef, _options).ConfigureAwait(false);
 
             // Check current connection status
-            bool isOnline = await _jsRuntime.InvokeAsync<bool>("navigator.onLine").ConfigureAwait(false);
+            bool isOnline = await _jsRuntime.GetValueAsync<bool>("navigator.onLine").ConfigureAwait(false);
             // If either JavaScript call throws, IsOffline keeps its default of false.
             IsOffline = !isOnline;
+            // Components that rendered before this call learn of an offline start through the event.
+            if (IsOffline)
+                AppOffline?.Invoke(this, EventArgs.Empty);
         }
         catch (JSException)
         {

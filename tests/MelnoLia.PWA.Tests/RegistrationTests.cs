@@ -27,13 +27,13 @@ public class RegistrationTests
     }
 
     [Fact]
-    public void WithPWARegistersTheServiceWithOrWithoutAConfigureAction()
+    public void WithPWARegistersTheServiceWithTheConfiguredOrTheDefaultOptions()
     {
         using var configured = Build(services => services.WithPWA(options => options.AppName = "Configured"));
         Assert.Equal("Configured", configured.GetRequiredService<IOptions<PWAOptions>>().Value.AppName);
-        Assert.NotNull(configured.GetRequiredService<PWAService>());
 
         using var plain = Build(services => services.WithPWA());
         Assert.NotNull(plain.GetRequiredService<PWAService>());
+        Assert.Equal("MelnoLia App", plain.GetRequiredService<IOptions<PWAOptions>>().Value.AppName);
     }
 }
