@@ -3,6 +3,7 @@
 (() => {
     window.MelnoLiaPWA = {
         installEvent: null,
+        registration: null,
 
         async initialize(dotNetRef, options) {
             if (options.showInstallPrompt) {
@@ -20,6 +21,26 @@
             window.addEventListener('offline', () => dotNetRef.invokeMethodAsync('OnAppOffline'));
             window.addEventListener('online', () => dotNetRef.invokeMethodAsync('OnAppOnline'));
             await applyManifest(options);
+            if (options.enableOfflineSupport) {
+                // Changed strategies change the worker's URL, which makes a new worker.
+                const strategies = new URLSearchParams({
+                    navigation: options.navigationCacheStrategy,
+                    api: options.apiCacheStrategy,
+                    asset: options.assetCacheStrategy
+                });
+                this.registration = await navigator.serviceWorker.register('service-worker.js?' + strategies);
+                if (options.enableAutoUpdates) {
+                    this.registration.addEventListener('updatefound', () => {
+                        const worker = this.registration.installing;
+                        worker.addEventListener('statechange', () => {
+                            // With no controller this is the first worker, which takes over by itself.
+                            if (worker.state === 'installed' && navigator.serviceWorker.controller) {
+                                this.applyUpdates();
+                            }
+                        });
+                    });
+                }
+            }
         },
 
         async installApp() {
@@ -32,6 +53,22 @@
             await event.prompt();
             return (await event.userChoice).outcome === 'accepted';
         },
+
+        async checkForUpdates() {
+            if (!this.registration) {
+                return false;
+            }
+            await this.registration.update();
+            return Boolean(this.registration.waiting || this.registration.installing);
+        },
+
+        applyUpdates() {
+            const waiting = this.registration?.waiting;
+            if (waiting) {
+                navigator.serviceWorker.addEventListener('controllerchange', () => location.reload(), { once: true });
+                waiting.postMessage('skipWaiting');
+            }
+        }
     };
 
     function headElement(tag, attribute, value) {

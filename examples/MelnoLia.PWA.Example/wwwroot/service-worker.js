@@ -1,0 +1,1 @@
+importScripts('_content/MelnoLia.PWA/melnolia-sw.js');
