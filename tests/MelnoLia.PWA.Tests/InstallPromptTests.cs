@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Bunit;
 using MelnoLia.PWA.Components;
 using MelnoLia.PWA.Extensions;
@@ -49,14 +50,14 @@ public class InstallPromptTests : BunitContext
     }
 
     [Fact]
-    public void WithoutAutoShowOnlyShowDisplaysItAndOnlyOnceInstallIsPossible()
+    public async Task WithoutAutoShowOnlyShowDisplaysItAndOnlyOnceInstallIsPossible()
     {
         var cut = Render<InstallPrompt>(parameters => parameters.Add(p => p.AutoShow, false));
-        cut.InvokeAsync(cut.Instance.Show);
+        await cut.InvokeAsync(cut.Instance.Show);
         _service.OnInstallPromptAvailable();
         Assert.Empty(cut.FindAll(".melnolia-install-prompt"));
 
-        cut.InvokeAsync(cut.Instance.Show);
+        await cut.InvokeAsync(cut.Instance.Show);
         Assert.Single(cut.FindAll(".melnolia-install-prompt"));
     }
 }
