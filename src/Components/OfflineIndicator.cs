@@ -61,6 +61,12 @@ public class OfflineIndicator : ComponentBase, IDisposable
     /// </summary>
     private bool ShowIndicator = true;
 
+    /// <summary>
+    /// Set when OnInitialized attaches the handlers, so Dispose removes them even if AutoShow has
+    /// changed since.
+    /// </summary>
+    private bool _handlersAttached;
+
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // Visibility also depends on the live offline state, so Show has no visible effect while
@@ -102,6 +108,7 @@ public class OfflineIndicator : ComponentBase, IDisposable
         {
             PWAService.AppOffline += OnAppOffline;
             PWAService.AppOnline += OnAppOnline;
+            _handlersAttached = true;
         }
     }
 
@@ -144,9 +151,7 @@ public class OfflineIndicator : ComponentBase, IDisposable
 
     public void Dispose()
     {
-        // Mirrors the condition in OnInitialized so only handlers that were attached are removed;
-        // this relies on AutoShow having the same value as it did at initialisation.
-        if (AutoShow)
+        if (_handlersAttached)
         {
             PWAService.AppOffline -= OnAppOffline;
             PWAService.AppOnline -= OnAppOnline;
