@@ -56,8 +56,9 @@ public sealed class ExampleApp : IAsyncLifetime
 
     public async Task DisposeAsync()
     {
+        // The server goes first: Browser is null when Chromium failed to launch, and that must not leave it running.
+        _server?.Kill(entireProcessTree: true);
         await Browser.CloseAsync();
         _playwright?.Dispose();
-        _server?.Kill(entireProcessTree: true);
     }
 }
