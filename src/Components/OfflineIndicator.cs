@@ -61,12 +61,6 @@ public class OfflineIndicator : ComponentBase, IDisposable
     /// </summary>
     private bool ShowIndicator = true;
 
-    /// <summary>
-    /// Set when OnInitialized attaches the handlers, so Dispose removes them even if AutoShow has
-    /// changed since.
-    /// </summary>
-    private bool _handlersAttached;
-
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // Visibility also depends on the live offline state, so Show has no visible effect while
@@ -108,7 +102,6 @@ public class OfflineIndicator : ComponentBase, IDisposable
         {
             PWAService.AppOffline += OnAppOffline;
             PWAService.AppOnline += OnAppOnline;
-            _handlersAttached = true;
         }
     }
 
@@ -151,10 +144,9 @@ public class OfflineIndicator : ComponentBase, IDisposable
 
     public void Dispose()
     {
-        if (_handlersAttached)
-        {
-            PWAService.AppOffline -= OnAppOffline;
-            PWAService.AppOnline -= OnAppOnline;
-        }
+        // Removing a handler that OnInitialized never attached does nothing, so AutoShow, which may
+        // have changed since, is not consulted.
+        PWAService.AppOffline -= OnAppOffline;
+        PWAService.AppOnline -= OnAppOnline;
     }
 }
