@@ -14,15 +14,14 @@ namespace MelnoLia.PWA.Components;
 public class InstallPrompt : ComponentBase, IDisposable
 {
     /// <summary>
-    /// Every element carries this attribute so CSS isolation rules for the component match;
-    /// IconMarkup repeats the same value inline and must change with it.
+    /// Every element carries this attribute so CSS isolation rules for the component match.
     /// </summary>
     private const string ScopeId = "b-7vqa1xcirs";
 
     private const string IconMarkup =
-        "<div class=\"install-prompt-icon\" b-7vqa1xcirs>" +
-        "<svg width=\"24\" height=\"24\" viewBox=\"0 0 24 24\" fill=\"currentColor\" b-7vqa1xcirs>" +
-        "<path d=\"M19 13h-6v6h-2v-6H5v-2h6V5h2v6h6v2z\" b-7vqa1xcirs></path>" +
+        "<div class=\"install-prompt-icon\" " + ScopeId + ">" +
+        "<svg width=\"24\" height=\"24\" viewBox=\"0 0 24 24\" fill=\"currentColor\" " + ScopeId + ">" +
+        "<path d=\"M19 13h-6v6h-2v-6H5v-2h6V5h2v6h6v2z\" " + ScopeId + "></path>" +
         "</svg></div>";
 
     [Inject]

@@ -11,15 +11,15 @@ namespace MelnoLia.PWA.Components;
 public class OfflineIndicator : ComponentBase, IDisposable
 {
     /// <summary>
-    /// Scope attribute for CSS isolation; IconMarkup embeds the same value and must change with it.
+    /// Scope attribute for CSS isolation.
     /// </summary>
     private const string ScopeId = "b-5o3dndiv22";
 
     private const string IconMarkup =
-        "<div class=\"offline-icon\" b-5o3dndiv22>" +
-        "<svg width=\"20\" height=\"20\" viewBox=\"0 0 24 24\" fill=\"currentColor\" b-5o3dndiv22>" +
-        "<path d=\"M23.64 7c-.45-.34-4.93-4-11.64-4C5.28 3 .81 6.66.36 7L12 21.5 23.64 7zM3.53 10.95l8.47 8.47 8.47-8.47c-.81-.61-2.1-1.48-3.47-2.25-1.53-1.33-3.54-2.14-5-2.25v4.5h-2v-4.5c-1.46.11-3.47.92-5 2.25-1.37.77-2.66 1.64-3.47 2.25z\" b-5o3dndiv22></path>" +
-        "<path d=\"M3 3l18 18\" stroke=\"currentColor\" stroke-width=\"2\" stroke-linecap=\"round\" b-5o3dndiv22></path>" +
+        "<div class=\"offline-icon\" " + ScopeId + ">" +
+        "<svg width=\"20\" height=\"20\" viewBox=\"0 0 24 24\" fill=\"currentColor\" " + ScopeId + ">" +
+        "<path d=\"M23.64 7c-.45-.34-4.93-4-11.64-4C5.28 3 .81 6.66.36 7L12 21.5 23.64 7zM3.53 10.95l8.47 8.47 8.47-8.47c-.81-.61-2.1-1.48-3.47-2.25-1.53-1.33-3.54-2.14-5-2.25v4.5h-2v-4.5c-1.46.11-3.47.92-5 2.25-1.37.77-2.66 1.64-3.47 2.25z\" " + ScopeId + "></path>" +
+        "<path d=\"M3 3l18 18\" stroke=\"currentColor\" stroke-width=\"2\" stroke-linecap=\"round\" " + ScopeId + "></path>" +
         "</svg></div>";
 
     [Inject]
